@@ -20,7 +20,9 @@ namespace EVDEFEN.Mac.Connector.Application
             activeConnectionProcess.StartInfo = new ProcessStartInfo
             {
                 WindowStyle = ProcessWindowStyle.Normal,
-                FileName = rdpFilePath,
+                FileName = CoreServices.LaunchServices.GetDefaultHandlerForUrlScheme("rdp"),
+                Arguments = rdpFilePath,
+                RedirectStandardError = true,
             };
 
             _logger.Info("Start process");

@@ -1,0 +1,4 @@
+namespace EVDEFEN.Mac.Connector.Application
+{
+    public enum RdpLaunchResult { Success, Failed, AuthenticationError }
+}
