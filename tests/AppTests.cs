@@ -42,7 +42,8 @@ namespace EVDEFEN.Mac.Connector.Tests
                 (string.Empty, "fenlelio://connect/?connectionId=malformed"),
                 (string.Empty, "About FenleLio Connector"),
                 ("Version 1.0.0", "www.fenlelio.com"),
-                ("[open] https://www.fenlelio.com", null)));
+                ("[open] https://www.fenlelio.com", "support@fenlelio.com"),
+                ("[open] mailto:", null)));
             try
             {
                 typeof(AppDelegate).Assembly.EntryPoint.Invoke(null, new object[] { new[] { $"fenlelio://connect/?connectionId={Guid.NewGuid()}&webSiteHost=localhost:1" } });
@@ -52,8 +53,11 @@ namespace EVDEFEN.Mac.Connector.Tests
                 Console.SetOut(stdout);
             }
 
-            Assert.Contains("[window] FenleLio Connector 0x0", Shown);
-            Assert.Contains($"  Copyright © {DateTime.Now.Year}. All rights reserved.", Shown);
+            foreach (var text in new[] { "[window] FenleLio Connector 0x0", "[open] macappstore://", "  Version 1.0.0", $"  Copyright © {DateTime.Now.Year}. All rights reserved.", "[open] https://www.fenlelio.com", "[open] mailto:support@fenlelio.com" })
+            {
+                Assert.Contains(text, Shown);
+            }
+
             var logs = Path.Combine(config, AppDelegate.APPLICATION_IDENTITY, "Logs");
             Assert.True(WaitFor(() => File.ReadAllText(Directory.GetFiles(logs).Single()), "RDP connection declined by user"));
             var log = File.ReadAllText(Directory.GetFiles(logs).Single());
