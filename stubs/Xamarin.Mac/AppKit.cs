@@ -235,10 +235,11 @@ namespace AppKit
 
         internal NSObject InstantiateInitialController() => Instantiate(Element((string)_document.Root.Attribute("initialViewController")));
 
-        internal NSApplicationDelegate InstantiateApplicationDelegate()
+        // Creates the application's delegate, which registers itself where it is needed.
+        internal void InstantiateApplicationDelegate()
         {
             var outlet = _document.Descendants("application").Elements("connections").Elements("outlet").First(o => (string)o.Attribute("property") == "delegate");
-            return (NSApplicationDelegate)Activator.CreateInstance(Runtime.RegisteredType((string)Element((string)outlet.Attribute("destination")).Attribute("customClass")));
+            Activator.CreateInstance(Runtime.RegisteredType((string)Element((string)outlet.Attribute("destination")).Attribute("customClass")));
         }
 
         // Performs the segue of the menu item with this title; false when there is none.
