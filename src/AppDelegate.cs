@@ -189,8 +189,15 @@ namespace EVDEFEN.Mac.Connector
                     AlertsNotificationService.GenericError(caller);
                 }
             })
-            .ContinueWith(_ =>
+            .ContinueWith(task =>
             {
+                if (task.IsFaulted)
+                {
+                    _logger.Error(task.Exception, "Launch RDP client failed");
+
+                    AlertsNotificationService.GenericError(caller);
+                }
+
                 PleaseWaitModalManager.HidePleaseWaitWindow(caller);
             });
         }

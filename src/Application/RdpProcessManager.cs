@@ -16,7 +16,7 @@ namespace EVDEFEN.Mac.Connector.Application
             var rdpFilePath = RdpFileBuilder.PrepareRdpFile(port, machineId.ToString(), login, rdpConfiguration);
             _logger.Info($".rdp file created {rdpFilePath}");
 
-            var activeConnectionProcess = new Process();
+            using var activeConnectionProcess = new Process();
             activeConnectionProcess.StartInfo = new ProcessStartInfo
             {
                 WindowStyle = ProcessWindowStyle.Normal,
