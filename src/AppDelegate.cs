@@ -125,7 +125,7 @@ namespace EVDEFEN.Mac.Connector
 
             if (LaunchServices.GetDefaultHandlerForUrlScheme("rdp") == null)
             {
-                var mres = new System.Threading.AutoResetEvent(false);
+                var alertClosed = new System.Threading.AutoResetEvent(false);
 
                 NSApplication.SharedApplication.InvokeOnMainThread(() =>
                 {
@@ -148,10 +148,10 @@ namespace EVDEFEN.Mac.Connector
                         NSWorkspace.SharedWorkspace.OpenUrl(new NSUrl("macappstore://itunes.apple.com/us/app/microsoft-remote-desktop/id1295203466"));
                     }
 
-                    mres.Set();
+                    alertClosed.Set();
                 });
 
-                mres.WaitOne();
+                alertClosed.WaitOne();
                 return false;
             }
 
