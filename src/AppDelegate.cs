@@ -82,13 +82,13 @@ namespace EVDEFEN.Mac.Connector
                 {
                     RdpSessionConfigurationContext.Init(connectionParameters.PublishedAppName);
 
-                    const uint portsRangeBottomThreshold = 43000;
+                    const int portsRangeBottomThreshold = 43000;
 
                     var tunnelConnector = TunnelConnector.CreateInstance(
                         // set default port range start so we don't clash with RDP client internal allocation
                         new TunnelConnectorSettings
                         {
-                            PortsSelectionRangeStart = (int) portsRangeBottomThreshold,
+                            PortsSelectionRangeStart = portsRangeBottomThreshold,
                         },
                         LogManager.LogFactory,
                         // on top of all do our extended port selector
@@ -167,7 +167,7 @@ namespace EVDEFEN.Mac.Connector
             var caller = this;
             PleaseWaitModalManager.ShowPleaseWaitWindow(caller);
 
-            System.Threading.Tasks.Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {
                 var processManager = new RdpProcessManager();
 
